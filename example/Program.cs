@@ -7,6 +7,7 @@ using System.Linq;
 using ArcadeDrawers;
 using ArcadeStoneGenerator;
 using ArcadeStoneGenerator.UI;
+using ArcadeStoneGenerator.Visuals;
 using ArcadeTrophyVault;
 using UnityEngine;
 using UnityEngine.UI;
@@ -14,7 +15,7 @@ using ValheimHost;
 
 const string Help = @"Commands:
   give ITEM N | pack | drawers ITEM N | vault ITEM N
-  build | wait SECONDS | hover | use | shift use
+  build | wait SECONDS | hover | look | use | shift use
   panel | click SPEED|CAPACITY|YIELD|UPGRADE | close | walk METRES
   join NAME | as NAME | leave | return | demolish | quit";
 
@@ -69,6 +70,23 @@ void Run(string[] w)
         case "hover":
             Console.WriteLine(host.HoverText() ?? "Nothing in sight");
             break;
+        case "look":
+            GameObject well = host.Aim();
+            if (well == null)
+            {
+                Console.WriteLine("Nothing in sight");
+                break;
+            }
+            Transform model = well.transform.Find("ArcadeStoneGen_VisualContainer");
+            var parts = Enumerable.Range(0, model.childCount).GroupBy(i => model.GetChild(i).name.Replace("_VisualClone", ""));
+            Console.WriteLine("Made of " + string.Join(", ", parts.Select(g => $"{g.Count()} {g.Key}")) + $"; {well.GetComponents<BoxCollider>().Length} colliders");
+            Transform lodestone = well.GetComponentInChildren<LodestoneBobber>().transform;
+            Console.WriteLine($"Lodestone at height {lodestone.localPosition.y:0.000}, turned {lodestone.eulerAngles.y:0.0} degrees, spinning at {lodestone.GetComponent<LodestoneBobber>().Speed:0.0}/s");
+            foreach (Light light in well.GetComponentsInChildren<Light>())
+                Console.WriteLine($"{light.name}: intensity {light.intensity:0.00}, range {light.range:0.00}");
+            Sprite icon = well.GetComponent<Piece>().m_icon;
+            Console.WriteLine(icon != null ? $"Build icon: {icon.rect.width}x{icon.rect.height} sprite" : "No build icon");
+            break;
         case "use":
             host.Use();
             break;
@@ -94,6 +112,7 @@ void Run(string[] w)
             }
             Button upgrade = ui.GetComponentsInChildren<Button>().First(b => b.name == "UpgradeBtn");
             Console.WriteLine(upgrade.interactable ? "  [upgrade button enabled]" : "  [upgrade button disabled]");
+            Console.WriteLine($"  [cursor {(ZCursor.Visible ? "shown" : "hidden")}, lock {ZCursor.LockState}; keys to the player: {host.Player.TakeInput()}; store open: {StoreGui.IsVisible()}]");
             break;
         case "click":
             string target = w[1].ToUpperInvariant() == "UPGRADE" ? "UpgradeBtn" : "Tab_" + w[1].ToUpperInvariant();
