@@ -16,12 +16,11 @@ public class ItemDrop : MonoBehaviour
     {
         public int m_stack = 1;
         public int m_quality = 1;
-        public int m_variant;
         public SharedData m_shared = new SharedData();
         [NonSerialized]
         public GameObject m_dropPrefab;
 
-        public Sprite GetIcon() => m_shared.m_icons.Length > 0 ? m_shared.m_icons[Mathf.Clamp(m_variant, 0, m_shared.m_icons.Length - 1)] : null;
+        public Sprite GetIcon() => m_shared.m_icons.Length > 0 ? m_shared.m_icons[0] : null;
 
         public ItemData Clone() => (ItemData)MemberwiseClone();
 

@@ -37,8 +37,6 @@ public class ZNet : MonoBehaviour
 
     public double GetTimeSeconds() => m_netTime;
 
-    public long GetUID() => m_current != null ? m_current.m_uid : 0L;
-
     public ZNetPeer GetCurrentPeer() => m_current;
 
     public ZNetPeer AddPeer(string playerName)
@@ -47,8 +45,6 @@ public class ZNet : MonoBehaviour
         m_peers.Add(peer);
         return peer;
     }
-
-    public ZNetPeer GetPeer(long uid) => m_peers.FirstOrDefault(p => p.m_uid == uid);
 
     // Makes the code that follows run as this peer; returns the peer it replaces.
     public ZNetPeer SwitchTo(ZNetPeer peer)
