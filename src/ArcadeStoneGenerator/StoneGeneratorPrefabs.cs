@@ -77,7 +77,7 @@ namespace ArcadeStoneGenerator
         private static void AddRequirement(List<Piece.Requirement> resources, ObjectDB db, string itemName, ConfigEntry<int> amount)
         {
             // An amount of 0 leaves the item out of the recipe.
-            if (amount == null || amount.Value <= 0) return;
+            if (amount.Value <= 0) return;
             GameObject item = db.GetItemPrefab(itemName);
             ItemDrop drop = item != null ? item.GetComponent<ItemDrop>() : null;
             if (drop == null)

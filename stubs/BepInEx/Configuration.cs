@@ -76,7 +76,7 @@ namespace BepInEx.Configuration
     {
         private readonly List<ConfigEntryBase> _entries = new List<ConfigEntryBase>();
         // Values read from the file whose keys are not bound yet; a later Bind picks them up.
-        private readonly Dictionary<string, string> _orphans = new Dictionary<string, string>();
+        private readonly Dictionary<(string Section, string Key), string> _orphans = new Dictionary<(string Section, string Key), string>();
         private readonly BepInPlugin _owner;
 
         public string ConfigFilePath { get; }
@@ -99,11 +99,10 @@ namespace BepInEx.Configuration
                 return (ConfigEntry<T>)existing;
 
             var entry = new ConfigEntry<T>(this, section, key, defaultValue, description);
-            string id = section + "\n" + key;
-            if (_orphans.TryGetValue(id, out string raw))
+            if (_orphans.TryGetValue((section, key), out string raw))
             {
                 entry.SetSerializedValue(raw);
-                _orphans.Remove(id);
+                _orphans.Remove((section, key));
             }
             _entries.Add(entry);
             if (SaveOnConfigSet) Save();
@@ -131,7 +130,7 @@ namespace BepInEx.Configuration
                 if (entry != null)
                     entry.SetSerializedValue(value);
                 else
-                    _orphans[section + "\n" + key] = value;
+                    _orphans[(section, key)] = value;
             }
         }
 
@@ -142,7 +141,7 @@ namespace BepInEx.Configuration
                 sb.AppendLine($"## Settings file was created by plugin {_owner.Name} v{_owner.Version}").AppendLine($"## Plugin GUID: {_owner.GUID}").AppendLine();
 
             var bySection = _entries.Select(e => (e.Section, e.Key, Line: (string)null, Entry: e))
-                .Concat(_orphans.Select(o => (Section: o.Key.Split('\n')[0], Key: o.Key.Split('\n')[1], Line: o.Value, Entry: (ConfigEntryBase)null)))
+                .Concat(_orphans.Select(o => (o.Key.Section, o.Key.Key, Line: o.Value, Entry: (ConfigEntryBase)null)))
                 .GroupBy(e => e.Section)
                 .OrderBy(g => g.Key, StringComparer.Ordinal);
             foreach (var group in bySection)

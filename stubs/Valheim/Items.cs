@@ -86,14 +86,18 @@ public class Inventory
 
     public int CountItems(string name, int quality = -1, bool matchWorldLevel = true)
     {
-        return m_inventory.Where(i => i.m_shared.m_name == name && (quality < 0 || i.m_quality == quality)).Sum(i => i.m_stack);
+        return Matching(name, quality).Sum(i => i.m_stack);
     }
+
+    // Items of this shared name, of the given quality (any when negative).
+    private IEnumerable<ItemDrop.ItemData> Matching(string name, int quality) =>
+        m_inventory.Where(i => i.m_shared.m_name == name && (quality < 0 || i.m_quality == quality));
 
     public bool RemoveItem(ItemDrop.ItemData item) => m_inventory.Remove(item);
 
     public void RemoveItem(string name, int amount, int itemQuality = -1, bool worldLevelBased = true)
     {
-        foreach (ItemDrop.ItemData item in m_inventory.Where(i => i.m_shared.m_name == name && (itemQuality < 0 || i.m_quality == itemQuality)).ToList())
+        foreach (ItemDrop.ItemData item in Matching(name, itemQuality).ToList())
         {
             if (amount <= 0) break;
             int take = Math.Min(amount, item.m_stack);
