@@ -231,7 +231,6 @@ namespace UnityEngine
             Engine.Schedule(this, methodName, time, repeatRate);
         }
 
-        public void CancelInvoke() => Engine.CancelInvokes(this);
         public bool IsInvoking() => Engine.IsInvoking(this);
     }
 
@@ -332,9 +331,6 @@ namespace UnityEngine
             m_Parent.m_Children.Add(this);
         }
 
-        public int GetSiblingIndex() =>
-            (object)m_Parent == null ? Array.IndexOf(Engine.Roots(), gameObject) : m_Parent.m_Children.IndexOf(this);
-
         public Transform root
         {
             get
@@ -365,8 +361,6 @@ namespace UnityEngine
             if (relativeTo == Space.Self) m_LocalRotation = m_LocalRotation * q;
             else rotation = q * rotation;
         }
-
-        public Vector3 TransformPoint(Vector3 position) => localToWorldMatrix.MultiplyPoint3x4(position);
     }
 
     // Anchors, pivot and size are kept as set; there is no layout engine behind them.

@@ -47,8 +47,6 @@ namespace UnityEngine
         internal virtual string GetName() => m_Name;
         internal virtual void SetName(string value) => m_Name = value;
 
-        public int GetInstanceID() => m_Id;
-
         // A C# null and a destroyed object are both "null" to code using Unity's operators.
         internal static bool Alive(Object o) => (object)o != null && !o.m_Destroyed;
 

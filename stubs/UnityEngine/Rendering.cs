@@ -198,29 +198,11 @@ namespace UnityEngine
             if (Contains(x, y)) m_Pixels[y * m_Width + x] = color;
         }
 
-        // Out-of-range coordinates wrap or clamp according to wrapMode.
-        public Color GetPixel(int x, int y)
-        {
-            if (wrapMode == TextureWrapMode.Clamp)
-            {
-                x = Mathf.Clamp(x, 0, m_Width - 1);
-                y = Mathf.Clamp(y, 0, m_Height - 1);
-            }
-            else
-            {
-                x = ((x % m_Width) + m_Width) % m_Width;
-                y = ((y % m_Height) + m_Height) % m_Height;
-            }
-            return m_Pixels[y * m_Width + x];
-        }
-
         public void SetPixels(Color[] colors)
         {
             if (colors.Length < m_Pixels.Length) throw new ArgumentException("Array size must be at least width*height");
             Array.Copy(colors, m_Pixels, m_Pixels.Length);
         }
-
-        public Color[] GetPixels() => (Color[])m_Pixels.Clone();
 
         public void Apply() => m_Uploaded = (Color[])m_Pixels.Clone();
 

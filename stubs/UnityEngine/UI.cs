@@ -14,8 +14,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction> m_Calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => m_Calls.Add(call);
-        public void RemoveListener(UnityAction call) => m_Calls.Remove(call);
-        public void RemoveAllListeners() => m_Calls.Clear();
 
         // A snapshot, so listeners may add or remove listeners while being called.
         public void Invoke()
@@ -31,7 +29,6 @@ namespace UnityEngine.UI
     {
         public Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
-        public RectTransform rectTransform => transform as RectTransform;
     }
 
     public abstract class MaskableGraphic : Graphic
@@ -126,7 +123,6 @@ namespace UnityEngine.UI
     {
         public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
         public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
-        public bool useGraphicAlpha { get; set; } = true;
     }
 
     public class Outline : Shadow
@@ -136,11 +132,8 @@ namespace UnityEngine.UI
     public class LayoutElement : MonoBehaviour
     {
         // -1 means "not set", as in the engine.
-        public float minWidth { get; set; } = -1f;
         public float minHeight { get; set; } = -1f;
-        public float preferredWidth { get; set; } = -1f;
         public float preferredHeight { get; set; } = -1f;
-        public float flexibleWidth { get; set; } = -1f;
         public float flexibleHeight { get; set; } = -1f;
     }
 
@@ -159,10 +152,6 @@ namespace UnityEngine.UI
     }
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-    }
-
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
     }
 }
@@ -194,7 +183,6 @@ namespace TMPro
         public FontStyles fontStyle { get; set; } = FontStyles.Normal;
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public float characterSpacing { get; set; }
-        public bool enableWordWrapping { get; set; } = true;
     }
 
     public class TextMeshProUGUI : TMP_Text
