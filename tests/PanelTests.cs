@@ -82,6 +82,7 @@ namespace ArcadeStoneGenerator.Tests
             s.Host.Demolish();
             s.Host.Frame();
             Assert.False(StoneGeneratorUI.IsOpen);
+            Assert.Null(s.Panel);
         }
 
         [Fact]

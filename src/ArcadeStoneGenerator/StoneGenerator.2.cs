@@ -26,6 +26,10 @@ namespace ArcadeStoneGenerator
             if (m_nview == null || !m_nview.IsValid()) return;
 
             m_nview.Register("RPC_OnCollectStone", RPC_OnCollectStone);
+            // The scene resets the view before it destroys a removed piece, so the stone drops
+            // here, while the view is still valid.
+            WearNTear wnt = GetComponent<WearNTear>();
+            if (wnt != null) wnt.m_onDestroyed += OnDestroy;
             // Polls every 2 seconds; production is computed from elapsed network time, not from
             // poll count, so poll jitter does not change the rate.
             InvokeRepeating("UpdateGeneration", 2f, 2f);
@@ -134,6 +138,9 @@ namespace ArcadeStoneGenerator
 
             Player player = user as Player;
             if (player == null || m_nview == null || !m_nview.IsValid()) return false;
+            // Only the owner's timer writes the count, so the collector takes ownership before
+            // reading and writing it.
+            m_nview.ClaimOwnership();
 
             int count = m_nview.GetZDO().GetInt(ZdoCountKey, 0);
             if (count <= 0)
@@ -233,7 +240,8 @@ namespace ArcadeStoneGenerator
         private void OnDestroy()
         {
             // Only the owner drops the contents, so each client destroying its copy does not
-            // duplicate stone.
+            // duplicate stone; it drops when the piece is removed (through WearNTear), while the
+            // view is still valid.
             if (m_nview != null && m_nview.IsValid() && m_nview.IsOwner())
             {
                 int count = m_nview.GetZDO().GetInt(ZdoCountKey, 0);

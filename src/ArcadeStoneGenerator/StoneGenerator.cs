@@ -32,6 +32,10 @@ namespace ArcadeStoneGenerator
             m_nview.Register<int>("RPC_ReturnStone", new Action<long, int>(RPC_ReturnStone));
             m_nview.Register<int, int>("RPC_UpgradeBranch", new Action<long, int, int>(RPC_UpgradeBranch));
             m_nview.Register<int, int>("RPC_OnBranchUpgraded", new Action<long, int, int>(RPC_OnBranchUpgraded));
+            // The scene resets the view before it destroys a removed piece, so the stone drops
+            // here, while the view is still valid.
+            WearNTear wnt = GetComponent<WearNTear>();
+            if (wnt != null) wnt.m_onDestroyed += OnDestroy;
 
             InvokeRepeating(nameof(UpdateGeneration), 1.5f, 1.5f);
         }
@@ -519,8 +523,8 @@ namespace ArcadeStoneGenerator
 
         private void OnDestroy()
         {
-            // Safeguard: Only drop stone matching exact count when owner destroys the well
-            // Keep under vanilla 50 stack prefab limit to preserve full count
+            // Only the owner drops, while the view is valid: when the piece is removed (through
+            // WearNTear), not when its area unloads. Stacks stay under the vanilla limit of 50.
             if(m_nview != null && m_nview.IsValid() && m_nview.IsOwner())
             {
                 int current = GetCurrentCount();

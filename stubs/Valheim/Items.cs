@@ -169,11 +169,14 @@ public class WearNTear : MonoBehaviour
     public MeshRenderer m_snow;
     public MeshRenderer m_snowWorn;
     public MeshRenderer m_snowBroken;
+    public Action m_onDestroyed;
 
-    // The hammer's remove: the remover takes ownership, then the piece leaves the world.
+    // The hammer's remove: the remover takes ownership, the piece's own parts are told while its
+    // view is still valid, then the piece leaves the world.
     public void Remove()
     {
         GetComponent<ZNetView>()?.ClaimOwnership();
+        m_onDestroyed?.Invoke();
         ZNetScene.instance.Destroy(gameObject);
     }
 }

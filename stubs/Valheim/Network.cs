@@ -234,7 +234,7 @@ public class ZNetScene : MonoBehaviour
     }
 
     // Removes a networked object from the world: the other peers' instances are unloaded, the
-    // ZDO is dropped, and this instance is destroyed while its view is still valid.
+    // ZDO is dropped, and this instance's view is reset too before it is destroyed.
     public void Destroy(GameObject go)
     {
         ZNetView nview = go.GetComponent<ZNetView>();
@@ -243,9 +243,8 @@ public class ZNetScene : MonoBehaviour
             ZDO zdo = nview.GetZDO();
             foreach (ZNetView other in GetInstances(zdo))
             {
-                if (other == nview) continue;
                 other.ResetZDO();
-                Object.Destroy(other.gameObject);
+                if (other != nview) Object.Destroy(other.gameObject);
             }
             ZDOMan.instance.DestroyZDO(zdo);
         }

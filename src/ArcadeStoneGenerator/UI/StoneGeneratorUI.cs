@@ -229,7 +229,7 @@ namespace ArcadeStoneGenerator.UI
 
         private void Update()
         {
-            if (!IsOpen)
+            if (_instance == null || !_instance.gameObject.activeSelf)
                 return;
 
             if (_openAnim < 1f)
