@@ -524,7 +524,7 @@ namespace ArcadeStoneGenerator
         private void OnDestroy()
         {
             // Only the owner drops, while the view is valid: when the piece is removed (through
-            // WearNTear), not when its area unloads. Stacks stay under the vanilla limit of 50.
+            // WearNTear), not when its area unloads. Stacks hold at most the vanilla 50.
             if(m_nview != null && m_nview.IsValid() && m_nview.IsOwner())
             {
                 int current = GetCurrentCount();
