@@ -59,19 +59,19 @@ namespace ArcadeStoneGenerator
         public int GetSpeedLevel()
         {
             if(m_nview == null || !m_nview.IsValid()) return 1;
-            return Mathf.Clamp(m_nview.GetZDO().GetInt(ZdoSpeedKey, 1), 1, 7);
+            return Mathf.Clamp(m_nview.GetZDO().GetInt(ZdoSpeedKey, 1), 1, StoneGeneratorTiers.MaxLevel);
         }
 
         public int GetCapacityLevel()
         {
             if(m_nview == null || !m_nview.IsValid()) return 1;
-            return Mathf.Clamp(m_nview.GetZDO().GetInt(ZdoCapKey, 1), 1, 7);
+            return Mathf.Clamp(m_nview.GetZDO().GetInt(ZdoCapKey, 1), 1, StoneGeneratorTiers.MaxLevel);
         }
 
         public int GetYieldLevel()
         {
             if(m_nview == null || !m_nview.IsValid()) return 1;
-            return Mathf.Clamp(m_nview.GetZDO().GetInt(ZdoYieldKey, 1), 1, 7);
+            return Mathf.Clamp(m_nview.GetZDO().GetInt(ZdoYieldKey, 1), 1, StoneGeneratorTiers.MaxLevel);
         }
 
         public int GetBranchLevel(UpgradeBranch branch)
@@ -442,7 +442,7 @@ namespace ArcadeStoneGenerator
             UpgradeBranch branch = (UpgradeBranch)branchInt;
             int currentLevel = GetBranchLevel(branch);
 
-            if (targetLevel != currentLevel + 1 || targetLevel > 7)
+            if (targetLevel != currentLevel + 1 || targetLevel > StoneGeneratorTiers.MaxLevel)
                 return;
 
             string zdoKey = branch switch

@@ -578,7 +578,7 @@ namespace ArcadeStoneGenerator.UI
             // Level 7 is the cap, checked the same way in UpdateTabStyle, RefreshRequirementValues
             // and OnUpgradeClicked. At the cap, nextInfo reuses currentInfo so no tier beyond 7 is
             // looked up.
-            bool isMax = currentBranchLevel >= 7;
+            bool isMax = currentBranchLevel >= StoneGeneratorTiers.MaxLevel;
             int nextLevel = currentBranchLevel + 1;
 
             BranchTierInfo currentInfo = StoneGeneratorTiers.GetBranchInfo(_selectedBranch, currentBranchLevel);
@@ -627,7 +627,7 @@ namespace ArcadeStoneGenerator.UI
 
             // At the cap the tab shows "★ MAX" instead of a number. The level colour switches to
             // dark red on the selected tab's gold background.
-            string lvStr = level >= 7 ? "★ MAX" : string.Format("Lv.{0}", level);
+            string lvStr = level >= StoneGeneratorTiers.MaxLevel ? "★ MAX" : string.Format("Lv.{0}", level);
             tab.Label.text = tab.BranchName + " <color=" + (selected ? "#581c0c" : "#fbbf24") + ">" + lvStr + "</color>";
         }
 
@@ -799,7 +799,7 @@ namespace ArcadeStoneGenerator.UI
                 return;
 
             int currentLevel = _currentGenerator.GetBranchLevel(_selectedBranch);
-            if (currentLevel >= 7)
+            if (currentLevel >= StoneGeneratorTiers.MaxLevel)
                 return;
 
             int nextLevel = currentLevel + 1;
@@ -937,7 +937,7 @@ namespace ArcadeStoneGenerator.UI
             // The level is read again here because button state is refreshed only every 0.4 s and
             // may be stale.
             int currentLevel = _currentGenerator.GetBranchLevel(_selectedBranch);
-            if (currentLevel >= 7)
+            if (currentLevel >= StoneGeneratorTiers.MaxLevel)
                 return;
 
             int nextLevel = currentLevel + 1;
