@@ -444,8 +444,7 @@ namespace ArcadeStoneGenerator
 
         public static int CountPlayerItems(Player player, string itemPrefabName)
         {
-            int fromInv, fromDrawers, fromVault;
-            return CountTotalAvailableItems(player, itemPrefabName, out fromInv, out fromDrawers, out fromVault);
+            return CountTotalAvailableItems(player, itemPrefabName, out _, out _, out _);
         }
 
         public static bool CanPlayerAfford(Player player, BranchTierInfo info)

@@ -275,15 +275,14 @@ namespace ArcadeStoneGenerator.UI
 
         private void BuildUI()
         {
-            RectTransform panelRect = (RectTransform)transform;
-            _panelRect = panelRect;
+            _panelRect = (RectTransform)transform;
             _canvasGroup = gameObject.AddComponent<CanvasGroup>();
             // Blocks raycasts so clicks on the panel do not reach the inventory behind it.
             _canvasGroup.blocksRaycasts = true;
             _canvasGroup.interactable = true;
             AlignPosition();
 
-            GameObject contentGo = CreateUIObject("Content", panelRect);
+            GameObject contentGo = CreateUIObject("Content", _panelRect);
             _contentRect = (RectTransform)contentGo.transform;
             _contentRect.anchorMin = Vector2.zero;
             _contentRect.anchorMax = Vector2.one;
@@ -317,7 +316,7 @@ namespace ArcadeStoneGenerator.UI
             BuildShowcase(norseFont, bodyFont);
             BuildRequirementsSection(norseFont, bodyFont);
             BuildActionButton(norseFont, bodyFont);
-            CreateCornerOrnaments(panelRect);
+            CreateCornerOrnaments(_panelRect);
         }
 
         private void BuildTabs(TMP_FontAsset titleFont, TMP_FontAsset bodyFont)
@@ -820,8 +819,7 @@ namespace ArcadeStoneGenerator.UI
                 TierRequirement req = nextInfo.Requirements[i];
                 RequirementRowUI rui = _reqRows[i];
 
-                int playerInv, drawers, vault;
-                int totalAvailable = StoneGeneratorTiers.CountTotalAvailableItems(player, req.ItemPrefabName, out playerInv, out drawers, out vault);
+                int totalAvailable = StoneGeneratorTiers.CountTotalAvailableItems(player, req.ItemPrefabName, out int playerInv, out int drawers, out int vault);
 
                 bool hasEnough = totalAvailable >= req.Amount;
                 if (!hasEnough) canAfford = false;
@@ -829,7 +827,7 @@ namespace ArcadeStoneGenerator.UI
                 // The fill is sized by its max anchor with zero offsets, so its width is this
                 // fraction of the bar. For example, 3 available of 10 needed gives 0.3. Surplus is
                 // clamped to a full bar.
-                float frac = Mathf.Clamp01((float)totalAvailable / (float)req.Amount);
+                float frac = Mathf.Clamp01((float)totalAvailable / req.Amount);
                 rui.ProgressFillRect.anchorMax = new Vector2(frac, 1f);
 
                 if (hasEnough)
@@ -1093,11 +1091,11 @@ namespace ArcadeStoneGenerator.UI
             // edges.
             texture.wrapMode = TextureWrapMode.Clamp;
             for (int y = 0; y < height; y++) {
-                float t = (float)y / (height - 1f);
+                float t = y / (height - 1f);
                 texture.SetPixel(0, y, Color.Lerp(bottom, top, t));
             }
             texture.Apply();
-            return Sprite.Create(texture, new Rect(0f, 0f, 1f, (float)height), new Vector2(0.5f, 0.5f), 100f);
+            return Sprite.Create(texture, new Rect(0f, 0f, 1f, height), new Vector2(0.5f, 0.5f), 100f);
         }
 
         private static Sprite GetNativePanelSprite()

@@ -37,8 +37,7 @@ namespace ArcadeStoneGenerator.Visuals
                 studio.transform.position = StudioPosition;
 
                 Matrix4x4 toLocal = prefab.transform.worldToLocalMatrix;
-                var srcs = prefab.GetComponentsInChildren<MeshRenderer>(true);
-                foreach (MeshRenderer mr in srcs)
+                foreach (MeshRenderer mr in prefab.GetComponentsInChildren<MeshRenderer>(true))
                 {
                     MeshFilter mf = mr.GetComponent<MeshFilter>();
                     // Renderers that are disabled or have no mesh are left out.
@@ -58,8 +57,7 @@ namespace ArcadeStoneGenerator.Visuals
                     p.transform.localRotation = from.rotation;
                     p.transform.localScale    = from.lossyScale;
                     p.AddComponent<MeshFilter>().sharedMesh = mf.sharedMesh;
-                    var nmr = p.AddComponent<MeshRenderer>();
-                    nmr.sharedMaterials = mr.sharedMaterials;
+                    p.AddComponent<MeshRenderer>().sharedMaterials = mr.sharedMaterials;
                 }
 
                 Renderer[] rs = studio.GetComponentsInChildren<Renderer>();
