@@ -50,22 +50,22 @@ namespace ArcadeStoneGenerator.Visuals
 
                     // Place the copy relative to the studio using its transform relative to the prefab root.
                     Matrix4x4 from = toLocal * mr.transform.localToWorldMatrix;
-                    var p = new GameObject(mr.name);
-                    p.layer = layer;
-                    p.transform.SetParent(studio.transform, false);
-                    p.transform.localPosition = from.GetColumn(3);
-                    p.transform.localRotation = from.rotation;
-                    p.transform.localScale    = from.lossyScale;
-                    p.AddComponent<MeshFilter>().sharedMesh = mf.sharedMesh;
-                    p.AddComponent<MeshRenderer>().sharedMaterials = mr.sharedMaterials;
+                    var clone = new GameObject(mr.name);
+                    clone.layer = layer;
+                    clone.transform.SetParent(studio.transform, false);
+                    clone.transform.localPosition = from.GetColumn(3);
+                    clone.transform.localRotation = from.rotation;
+                    clone.transform.localScale    = from.lossyScale;
+                    clone.AddComponent<MeshFilter>().sharedMesh = mf.sharedMesh;
+                    clone.AddComponent<MeshRenderer>().sharedMaterials = mr.sharedMaterials;
                 }
 
-                Renderer[] rs = studio.GetComponentsInChildren<Renderer>();
+                Renderer[] renderers = studio.GetComponentsInChildren<Renderer>();
                 // Nothing was copied, so there is no icon. The finally block still destroys the
                 // studio.
-                if (rs.Length == 0) return null;
-                Bounds b = rs[0].bounds;
-                foreach (Renderer r in rs.Skip(1)) b.Encapsulate(r.bounds);
+                if (renderers.Length == 0) return null;
+                Bounds b = renderers[0].bounds;
+                foreach (Renderer r in renderers.Skip(1)) b.Encapsulate(r.bounds);
 
                 rt = new RenderTexture(Size, Size, 24, RenderTextureFormat.ARGB32)
                     { antiAliasing = 4 };

@@ -136,25 +136,25 @@ namespace ArcadeStoneGenerator.Visuals
             }
 
             // 5. Add glowing light sources (cyan aura and amber glow)
-            GameObject glowGo = new GameObject("ArcadeStoneGen_CyanLight");
-            glowGo.transform.SetParent(root.transform, false);
-            glowGo.transform.localPosition = new Vector3(0f, 1.05f, 0f);
-            Light glowLight = glowGo.AddComponent<Light>();
-            glowLight.type = LightType.Point;
-            glowLight.color = new Color(0.25f, 0.85f, 1f); // Bright cool cyan aura glow
-            glowLight.range = 3.8f;
-            glowLight.intensity = 0.75f;
-            glowLight.shadows = LightShadows.None;
+            GameObject cyanGo = new GameObject("ArcadeStoneGen_CyanLight");
+            cyanGo.transform.SetParent(root.transform, false);
+            cyanGo.transform.localPosition = new Vector3(0f, 1.05f, 0f);
+            Light cyanLight = cyanGo.AddComponent<Light>();
+            cyanLight.type = LightType.Point;
+            cyanLight.color = new Color(0.25f, 0.85f, 1f); // Bright cool cyan aura glow
+            cyanLight.range = 3.8f;
+            cyanLight.intensity = 0.75f;
+            cyanLight.shadows = LightShadows.None;
 
-            GameObject glowGo2 = new GameObject("ArcadeStoneGen_AmberLight");
-            glowGo2.transform.SetParent(root.transform, false);
-            glowGo2.transform.localPosition = new Vector3(0f, 0.28f, 0f);
-            Light patternLight = glowGo2.AddComponent<Light>();
-            patternLight.type = LightType.Point;
-            patternLight.color = new Color(1f, 0.7f, 0.2f); // Warm amber glow
-            patternLight.range = 2.2f;
-            patternLight.intensity = 0.5f;
-            patternLight.shadows = LightShadows.None;
+            GameObject amberGo = new GameObject("ArcadeStoneGen_AmberLight");
+            amberGo.transform.SetParent(root.transform, false);
+            amberGo.transform.localPosition = new Vector3(0f, 0.28f, 0f);
+            Light amberLight = amberGo.AddComponent<Light>();
+            amberLight.type = LightType.Point;
+            amberLight.color = new Color(1f, 0.7f, 0.2f); // Warm amber glow
+            amberLight.range = 2.2f;
+            amberLight.intensity = 0.5f;
+            amberLight.shadows = LightShadows.None;
 
             // 6. Add multi-stage box collider hull so clicking reliably reaches the interaction
             BoxCollider baseColl = root.AddComponent<BoxCollider>();
@@ -165,13 +165,13 @@ namespace ArcadeStoneGenerator.Visuals
             wallColl.center = new Vector3(0f, 0.38f, 0f);
             wallColl.size = new Vector3(1.6f, 0.6f, 1.6f);
 
-            BoxCollider col1 = root.AddComponent<BoxCollider>();
-            col1.center = new Vector3(-0.72f, 1.1f, 0f);
-            col1.size = new Vector3(0.4f, 1.4f, 0.4f);
+            BoxCollider leftPillarColl = root.AddComponent<BoxCollider>();
+            leftPillarColl.center = new Vector3(-0.72f, 1.1f, 0f);
+            leftPillarColl.size = new Vector3(0.4f, 1.4f, 0.4f);
 
-            BoxCollider col2 = root.AddComponent<BoxCollider>();
-            col2.center = new Vector3(0.72f, 1.1f, 0f);
-            col2.size = new Vector3(0.4f, 1.4f, 0.4f);
+            BoxCollider rightPillarColl = root.AddComponent<BoxCollider>();
+            rightPillarColl.center = new Vector3(0.72f, 1.1f, 0f);
+            rightPillarColl.size = new Vector3(0.4f, 1.4f, 0.4f);
 
             // Assign built container to WearNTear `m_new` so it is shown as the intact state
             var wnt = root.GetComponent<WearNTear>();
