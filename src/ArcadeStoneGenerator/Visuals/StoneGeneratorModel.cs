@@ -12,7 +12,7 @@ namespace ArcadeStoneGenerator.Visuals
         {
             if (root == null) return;
 
-            // 1. Clear any existing renderers/colliders on the root
+            // Clear any existing renderers/colliders on the root
             foreach (Renderer r in root.GetComponents<Renderer>())
             {
                 // DestroyImmediate so the new colliders added later do not coexist with old ones
@@ -32,7 +32,7 @@ namespace ArcadeStoneGenerator.Visuals
                 root.layer = pieceLayer;
             }
 
-            // 2. Gather required vanilla game assets from ZNetScene cache
+            // Gather required vanilla game assets from ZNetScene cache
             GameObject floorPrefab = scene?.GetPrefab("piece_stonefloor2x2")
                 ?? (scene?.GetPrefab("stone_floor_2x2")
                 ?? scene?.GetPrefab("piece_stonefloor")
@@ -53,7 +53,7 @@ namespace ArcadeStoneGenerator.Visuals
             GameObject pilePrefab = scene?.GetPrefab("piece_stonepile")
                 ?? scene?.GetPrefab("stone_pile");
 
-            // 3. Assemble instantiated clones as visual children
+            // Assemble instantiated clones as visual children
             GameObject container = new GameObject("ArcadeStoneGen_VisualContainer");
             // worldPositionStays false keeps the container at the root's local origin.
             container.transform.SetParent(root.transform, false);
@@ -135,7 +135,7 @@ namespace ArcadeStoneGenerator.Visuals
                 ArcadeStoneGeneratorPlugin.Log?.LogInfo($"Mounted floating mystic lodestone ({lodestonePrefab.name}) in Stone Well!");
             }
 
-            // 5. Add glowing light sources (cyan aura and amber glow)
+            // Add glowing light sources (cyan aura and amber glow)
             GameObject cyanGo = new GameObject("ArcadeStoneGen_CyanLight");
             cyanGo.transform.SetParent(root.transform, false);
             cyanGo.transform.localPosition = new Vector3(0f, 1.05f, 0f);
@@ -156,7 +156,7 @@ namespace ArcadeStoneGenerator.Visuals
             amberLight.intensity = 0.5f;
             amberLight.shadows = LightShadows.None;
 
-            // 6. Add multi-stage box collider hull so clicking reliably reaches the interaction
+            // Add multi-stage box collider hull so clicking reliably reaches the interaction
             BoxCollider baseColl = root.AddComponent<BoxCollider>();
             baseColl.center = new Vector3(0f, 0.08f, 0f);
             baseColl.size = new Vector3(1.7f, 0.16f, 1.7f);
